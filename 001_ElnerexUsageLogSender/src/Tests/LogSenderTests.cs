@@ -1,0 +1,114 @@
+using System;
+using NUnit.Framework;
+using Elnerex.UsageLog.Sender;
+using Elnerex.UsageLog.Common;
+using System.IO;
+
+namespace Elnerex.UsageLog.Sender.Tests
+{
+    /// <summary>
+    /// Nunit text fixture for testing the "Log Sender - The client part" of the Log module to upload the logfiles to the server
+    /// The log module uploads log file to the log server.
+    /// </summary>
+    [TestFixture]
+    public class LogSenderTests
+    {
+        #region Member Fileds
+        private Sender.Sender _sender            = null;
+        private String        _logOutFileName    = "";
+        #endregion
+
+        /// <summary>
+        /// Constructor
+        /// </summary>
+        public LogSenderTests()
+        {
+           
+        }
+
+        #region Test Methods
+        /// <summary>
+        /// Test to see if the log file is retrieved
+        /// </summary>
+        [Test]
+        public void GetFileNameTest()
+        {
+            _sender.GetFileName();
+            // AreNotSame checks that the two are not the same reference; it does not compare
+            // string contents.
+            Assert.AreNotSame("",_sender.FileName);
+        }
+
+        /// <summary>
+        /// This will test the request sent for the Handshake
+        /// </summary>
+        [Test]
+        public void SendGETRequestTest()
+        {
+            // This needs the configured server and the native LoggerSecurity.dll to be reachable.
+            Assert.IsTrue(_sender.SendGETRequest());
+            
+        }
+        [Test]
+        public void SendUploadRequestTest()
+        {
+            // Setting FileName forces this file, so GetFileName would not replace it with the
+            // newest file in the folder.
+            _sender.FileName = _logOutFileName;
+
+            _sender.GetHTTPWebRequest();
+            _sender.AddUploadHTTPheaders();
+            // SetUploadContent writes _clientResponse, which is only set by a successful
+            // SendGETRequest, so this test depends on SendGETRequestTest having run first on the
+            // same sender.
+            Assert.IsTrue(_sender.SetUploadContent());
+            Assert.IsTrue(_sender.GetServerResponseStatus());
+        }
+        #endregion
+
+        #region Test fixture methods
+
+        /// <summary>
+        /// Runs once and does all the required inits.
+        /// </summary>
+        [TestFixtureSetUp]
+        public void TestFixtureSetUp()
+        {
+            //Create the sender instance
+            _sender           = new Sender.Sender();
+ 
+            //Copy the log file into the correct folder
+            string logFolder  = SettingsManager.GetSettings().GetLogFolderPath();
+            if (!logFolder.EndsWith("\\"))
+            {
+                logFolder += "\\";
+            }
+
+            // The name does not start with a valid GUID and is longer than 40 characters, so a
+            // scan by GetFileName would delete it as invalid.
+            _logOutFileName   = logFolder + "TestData-0000-0000-0000-000000000000100.txt";
+
+            using (FileStream inStream = new FileStream("TestData.xml", FileMode.Open))
+            {
+                 // OpenOrCreate does not truncate, so a shorter new copy leaves old bytes at the
+                 // end of an existing file.
+                 FileStream outStream = new FileStream(_logOutFileName, FileMode.OpenOrCreate);
+                 byte[] outByte = new byte[inStream.Length];
+                 inStream.Read(outByte, 0, outByte.Length);
+                 outStream.Write(outByte, 0, outByte.Length);
+                 outStream.Close();
+            }
+
+        }
+
+        /// <summary>
+        /// Runs once and cleans up all the instances.
+        /// </summary>
+        [TestFixtureTearDown]
+        public void TestFixtureTearDown()
+        {
+
+        }
+        #endregion
+    }
+}
