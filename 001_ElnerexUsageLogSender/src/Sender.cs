@@ -6,7 +6,7 @@ using System.Windows;
 using System.Xml;
 using Elnerex.UsageLog.Common;
 using ICSharpCode.SharpZipLib.Zip;
-using ICSharpCode.SharpZipLib.Checksums;
+using ICSharpCode.SharpZipLib.Checksum;
 using System.Text.RegularExpressions;
 
 namespace Elnerex.UsageLog.Sender

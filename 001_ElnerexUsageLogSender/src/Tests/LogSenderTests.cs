@@ -14,7 +14,7 @@ namespace Elnerex.UsageLog.Sender.Tests
     public class LogSenderTests
     {
         #region Member Fileds
-        private Sender.Sender _sender            = null;
+        private Sender _sender            = null;
         private String        _logOutFileName    = "";
         #endregion
 
@@ -75,7 +75,7 @@ namespace Elnerex.UsageLog.Sender.Tests
         public void TestFixtureSetUp()
         {
             //Create the sender instance
-            _sender           = new Sender.Sender();
+            _sender           = new Sender();
  
             //Copy the log file into the correct folder
             string logFolder  = SettingsManager.GetSettings().GetLogFolderPath();

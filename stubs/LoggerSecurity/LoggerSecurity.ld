@@ -1,0 +1,10 @@
+"?GetClientChallengeMessage@CmjHandShake@@SAXPAE0@Z" = GetClientChallengeMessage;
+"?ClientProcessServerResponse@CmjHandShake@@SA_NPAE000@Z" = ClientProcessServerResponse;
+"?GetClientChallengeMsgName@CmjHandShake@@SAPADXZ" = GetClientChallengeMsgName;
+"?GetClientInitiateStepName@CmjHandShake@@SAPADXZ" = GetClientInitiateStepName;
+"?GetClientInitiateStepValue@CmjHandShake@@SAPADXZ" = GetClientInitiateStepValue;
+"?GetServerResponseNodeName@CmjHandShake@@SAPADXZ" = GetServerResponseNodeName;
+"?GetServerMessageNodeName@CmjHandShake@@SAPADXZ" = GetServerMessageNodeName;
+"?GetClientUploadStepName@CmjHandShake@@SAPADXZ" = GetClientUploadStepName;
+"?GetClientUploadStepValue@CmjHandShake@@SAPADXZ" = GetClientUploadStepValue;
+"?GetFileNameHdr@CmjHandShake@@SAPADXZ" = GetFileNameHdr;
