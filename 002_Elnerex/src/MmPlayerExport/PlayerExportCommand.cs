@@ -342,7 +342,7 @@ namespace Elnerex.MmPlayerExport
 
             }
 
-            Marshal.ReleaseComObject(dlg);
+            ComUtilities.Release(dlg);
             dlg = null;
         }
 

@@ -1,0 +1,25 @@
+// Stand-in for the Extensibility interop assembly: the interface through which the map editor
+// connects and disconnects its COM add-ins.
+using System;
+
+namespace Extensibility
+{
+    public enum ext_ConnectMode
+    {
+        ext_cm_Startup = 1
+    }
+
+    public enum ext_DisconnectMode
+    {
+        ext_dm_HostShutdown = 0
+    }
+
+    public interface IDTExtensibility2
+    {
+        void OnConnection(object Application, ext_ConnectMode ConnectMode, object AddInInst, ref Array custom);
+        void OnDisconnection(ext_DisconnectMode RemoveMode, ref Array custom);
+        void OnAddInsUpdate(ref Array custom);
+        void OnStartupComplete(ref Array custom);
+        void OnBeginShutdown(ref Array custom);
+    }
+}
