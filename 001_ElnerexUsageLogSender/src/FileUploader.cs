@@ -27,7 +27,7 @@ namespace Elnerex.UsageLog.Sender
         }
     
         //Upload a single file.
-        public bool UploadFile(string fileName, string errMessage)
+        public bool UploadFile(string fileName, ref string errMessage)
         {
             WebClient webClient = new WebClient();
             
@@ -53,7 +53,7 @@ namespace Elnerex.UsageLog.Sender
             }
             catch(Exception ex)
             {
-                // errMessage is passed by value, so the caller never sees this message.
+                // errMessage is passed by reference, so the caller gets the failure reason.
                 errMessage = ex.Message;
                 return false;
             }

@@ -23,32 +23,72 @@ namespace Elnerex.UsageLog.Sender
         public extern static Boolean ClientProcessServerResponse([MarshalAs(UnmanagedType.LPStr)] StringBuilder orignalMessage, [MarshalAs(UnmanagedType.LPArray,SizeConst=39)] byte[] serverResponseMessage, [MarshalAs(UnmanagedType.LPArray,SizeConst=88)] byte[] serverChallengeMessage, [MarshalAs(UnmanagedType.LPArray, SizeConst = 39)] byte[] clientResponseMessage);
 
         /// <summary>
-        /// These functions return a native char pointer that is marshalled as an ANSI string into a
-        /// new StringBuilder.
+        /// These functions return a pointer to an ANSI string that the native library owns, so it
+        /// is taken as an IntPtr and copied into a new StringBuilder, and never freed here.
         /// </summary>
         [DllImport("LoggerSecurity.dll", EntryPoint = "?GetClientChallengeMsgName@CmjHandShake@@SAPADXZ", ExactSpelling = true, CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
-        public extern static StringBuilder GetClientChallengeMsgName();
+        private extern static IntPtr GetClientChallengeMsgNamePointer();
 
         [DllImport("LoggerSecurity.dll", EntryPoint = "?GetClientInitiateStepName@CmjHandShake@@SAPADXZ", ExactSpelling = true, CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
-        public extern static StringBuilder GetClientInitiateStepName();
+        private extern static IntPtr GetClientInitiateStepNamePointer();
 
         [DllImport("LoggerSecurity.dll", EntryPoint = "?GetClientInitiateStepValue@CmjHandShake@@SAPADXZ", ExactSpelling = true, CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
-        public extern static StringBuilder GetClientInitiateStepValue();
+        private extern static IntPtr GetClientInitiateStepValuePointer();
 
         [DllImport("LoggerSecurity.dll" ,EntryPoint = "?GetServerResponseNodeName@CmjHandShake@@SAPADXZ",ExactSpelling = true, CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
-        public extern static StringBuilder GetServerResponseNodeName();
+        private extern static IntPtr GetServerResponseNodeNamePointer();
 
         [DllImport("LoggerSecurity.dll" ,EntryPoint = "?GetServerMessageNodeName@CmjHandShake@@SAPADXZ",ExactSpelling = true, CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
-        public extern static StringBuilder GetServerMessageNodeName();
+        private extern static IntPtr GetServerMessageNodeNamePointer();
 
         [DllImport("LoggerSecurity.dll", EntryPoint = "?GetClientUploadStepName@CmjHandShake@@SAPADXZ", ExactSpelling = true, CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
-        public extern static StringBuilder GetClientUploadStepName();
+        private extern static IntPtr GetClientUploadStepNamePointer();
 
         [DllImport("LoggerSecurity.dll", EntryPoint = "?GetClientUploadStepValue@CmjHandShake@@SAPADXZ", ExactSpelling = true, CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
-        public extern static StringBuilder GetClientUploadStepValue();
+        private extern static IntPtr GetClientUploadStepValuePointer();
 
         [DllImport("LoggerSecurity.dll", EntryPoint = "?GetFileNameHdr@CmjHandShake@@SAPADXZ", ExactSpelling = true, CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
-        public extern static StringBuilder GetFileNameHdr();
+        private extern static IntPtr GetFileNameHdrPointer();
+
+        public static StringBuilder GetClientChallengeMsgName()
+        {
+            return new StringBuilder(Marshal.PtrToStringAnsi(GetClientChallengeMsgNamePointer()));
+        }
+
+        public static StringBuilder GetClientInitiateStepName()
+        {
+            return new StringBuilder(Marshal.PtrToStringAnsi(GetClientInitiateStepNamePointer()));
+        }
+
+        public static StringBuilder GetClientInitiateStepValue()
+        {
+            return new StringBuilder(Marshal.PtrToStringAnsi(GetClientInitiateStepValuePointer()));
+        }
+
+        public static StringBuilder GetServerResponseNodeName()
+        {
+            return new StringBuilder(Marshal.PtrToStringAnsi(GetServerResponseNodeNamePointer()));
+        }
+
+        public static StringBuilder GetServerMessageNodeName()
+        {
+            return new StringBuilder(Marshal.PtrToStringAnsi(GetServerMessageNodeNamePointer()));
+        }
+
+        public static StringBuilder GetClientUploadStepName()
+        {
+            return new StringBuilder(Marshal.PtrToStringAnsi(GetClientUploadStepNamePointer()));
+        }
+
+        public static StringBuilder GetClientUploadStepValue()
+        {
+            return new StringBuilder(Marshal.PtrToStringAnsi(GetClientUploadStepValuePointer()));
+        }
+
+        public static StringBuilder GetFileNameHdr()
+        {
+            return new StringBuilder(Marshal.PtrToStringAnsi(GetFileNameHdrPointer()));
+        }
 
         #endregion
 

@@ -289,7 +289,11 @@ namespace Elnerex.UsageLog.Sender
             Stream responseStream = _webResponse.GetResponseStream();
 
               XmlDocument xmlResponse = new XmlDocument();
-              xmlResponse.Load(responseStream);
+              // The stream is closed even when the answer is not XML, so the connection is released.
+              using (responseStream)
+              {
+                  xmlResponse.Load(responseStream);
+              }
               StringBuilder serverResponseName = new StringBuilder(100);
 
               serverResponseName               = LoggerSecurityWrapper.GetServerResponseNodeName();
@@ -361,7 +365,7 @@ namespace Elnerex.UsageLog.Sender
         internal void GetFileName()
         {   
             //If filename is set forcefully, neglect any other is it valid or not
-            if(_forcedFileName && _fileName != "")
+            if(_forcedFileName && !String.IsNullOrEmpty(_fileName))
                 return;
 
             _fileInfo                        = null;
@@ -387,9 +391,9 @@ namespace Elnerex.UsageLog.Sender
 
         private bool IsValidFile(FileInfo fileInfo)
         {
-            // Substring throws if the name is shorter than 36 characters. This test only looks at
-            // whether the name starts with a bare GUID.
-            if (!IsGUID(fileInfo.Name.Substring(0,36)))
+            // A name shorter than 36 characters is invalid. This test only looks at whether the
+            // name starts with a bare GUID.
+            if (fileInfo.Name.Length < 36 || !IsGUID(fileInfo.Name.Substring(0,36)))
             {
                 return false;
             }
@@ -450,11 +454,13 @@ namespace Elnerex.UsageLog.Sender
         }
         internal bool SetUploadContent()
         {
-            Stream stream             = _request.GetRequestStream();
-            stream.Write(_clientResponse,0,_clientResponse.Length);
-            // The client response bytes go first and the zip is then written into this same
-            // request stream, so the server reads them back to back.
-            return UploadFile();
+            using (Stream stream      = _request.GetRequestStream())
+            {
+                stream.Write(_clientResponse,0,_clientResponse.Length);
+                // The client response bytes go first and the zip is then written into this same
+                // request stream, so the server reads them back to back.
+                return UploadFile();
+            }
         }
         internal bool SendUploadRequest()
         {

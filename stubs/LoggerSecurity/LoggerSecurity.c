@@ -9,7 +9,8 @@
  *    ahead of the upload.
  * An encryption is 8 random salt bytes, the 39 message bytes XORed with a key stream made from
  * the key and the salt, and 41 random filler bytes.
- * Strings are returned malloc'd: .NET frees a returned string with free().
+ * The name getters return pointers to the library's own constant strings, which the caller
+ * must not free.
  * Exported under the decorated names that LoggerSecurityWrapper imports (LoggerSecurity.ld).
  */
 #include <stdio.h>
@@ -79,11 +80,11 @@ int ClientProcessServerResponse(const char *originalMessage, const unsigned char
     return 1;
 }
 
-char *GetClientChallengeMsgName(void)  { return strdup("ClientChallenge"); }
-char *GetClientInitiateStepName(void)  { return strdup("X-UsageLog-Step"); }
-char *GetClientInitiateStepValue(void) { return strdup("Initiate"); }
-char *GetServerResponseNodeName(void)  { return strdup("ServerResponse"); }
-char *GetServerMessageNodeName(void)   { return strdup("ServerChallenge"); }
-char *GetClientUploadStepName(void)    { return strdup("X-UsageLog-Step"); }
-char *GetClientUploadStepValue(void)   { return strdup("Upload"); }
-char *GetFileNameHdr(void)             { return strdup("X-UsageLog-FileName"); }
+const char *GetClientChallengeMsgName(void)  { return "ClientChallenge"; }
+const char *GetClientInitiateStepName(void)  { return "X-UsageLog-Step"; }
+const char *GetClientInitiateStepValue(void) { return "Initiate"; }
+const char *GetServerResponseNodeName(void)  { return "ServerResponse"; }
+const char *GetServerMessageNodeName(void)   { return "ServerChallenge"; }
+const char *GetClientUploadStepName(void)    { return "X-UsageLog-Step"; }
+const char *GetClientUploadStepValue(void)   { return "Upload"; }
+const char *GetFileNameHdr(void)             { return "X-UsageLog-FileName"; }

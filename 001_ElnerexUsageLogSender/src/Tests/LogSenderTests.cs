@@ -34,9 +34,8 @@ namespace Elnerex.UsageLog.Sender.Tests
         public void GetFileNameTest()
         {
             _sender.GetFileName();
-            // AreNotSame checks that the two are not the same reference; it does not compare
-            // string contents.
-            Assert.AreNotSame("",_sender.FileName);
+            // The test log file is the only one in the log folder, so it is the one found.
+            Assert.AreEqual(_logOutFileName,_sender.FileName);
         }
 
         /// <summary>
@@ -79,20 +78,19 @@ namespace Elnerex.UsageLog.Sender.Tests
  
             //Copy the log file into the correct folder
             string logFolder  = SettingsManager.GetSettings().GetLogFolderPath();
-            if (!logFolder.EndsWith("\\"))
+            if (!logFolder.EndsWith(Path.DirectorySeparatorChar.ToString()))
             {
-                logFolder += "\\";
+                logFolder += Path.DirectorySeparatorChar;
             }
 
-            // The name does not start with a valid GUID and is longer than 40 characters, so a
-            // scan by GetFileName would delete it as invalid.
-            _logOutFileName   = logFolder + "TestData-0000-0000-0000-000000000000100.txt";
+            // The name starts with a valid GUID and is longer than 40 characters, so a scan by
+            // GetFileName picks it instead of deleting it as invalid.
+            _logOutFileName   = logFolder + "00000000-0000-0000-0000-000000000000100.txt";
 
             using (FileStream inStream = new FileStream("TestData.xml", FileMode.Open))
             {
-                 // OpenOrCreate does not truncate, so a shorter new copy leaves old bytes at the
-                 // end of an existing file.
-                 FileStream outStream = new FileStream(_logOutFileName, FileMode.OpenOrCreate);
+                 // Create truncates an existing file, so no old bytes stay at its end.
+                 FileStream outStream = new FileStream(_logOutFileName, FileMode.Create);
                  byte[] outByte = new byte[inStream.Length];
                  inStream.Read(outByte, 0, outByte.Length);
                  outStream.Write(outByte, 0, outByte.Length);

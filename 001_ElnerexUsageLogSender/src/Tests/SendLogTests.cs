@@ -143,9 +143,10 @@ namespace Elnerex.UsageLog.Sender.Tests
             File.WriteAllBytes(file, content);
             FileUploader uploader = new FileUploader(LogServerSetUp.ServerUri + "files");
 
-            Assert.IsTrue(uploader.UploadFile(file, null));
+            string error = null;
+            Assert.IsTrue(uploader.UploadFile(file, ref error));
             CollectionAssert.AreEqual(content, File.ReadAllBytes(Path.Combine(LogServerSetUp.Store, Path.GetFileName(file))));
-            Assert.IsFalse(uploader.UploadFile(file + ".missing", null));
+            Assert.IsFalse(uploader.UploadFile(file + ".missing", ref error));
         }
     }
 }
