@@ -136,6 +136,29 @@ namespace Elnerex.MmPlayerExport.Tests
             Assert.That(_windows.Contains("Elnerex Player Export"), Is.EqualTo(notice));
         }
 
+        [Test]
+        public void AnExportThatNoViewerOpensIsOpenedByExplorerAndSucceeds()
+        {
+            string explorer = Path.Combine(_folder, "explorer.exe");
+            File.WriteAllText(explorer, "#!/bin/sh\necho \"$1\" > \"$0.opened\"\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + explorer).WaitForExit();
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", _folder + ":" + path);
+            try
+            {
+                string file = Path.Combine(_folder, "Out.pdf");
+                Assert.IsTrue(_app.ExportFilters[1].ExportDocument(_app.ActiveDocument, file));
+                for (int i = 0; i < 50 && !File.Exists(explorer + ".opened"); i++)
+                    System.Threading.Thread.Sleep(100);
+                Assert.AreEqual(file, File.ReadAllText(explorer + ".opened").Trim());
+                Assert.That(_windows, Is.Empty);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
+        }
+
         [TestCase(true, true, false, true)]
         [TestCase(false, true, false, false)]
         [TestCase(true, false, false, false)]

@@ -14,8 +14,6 @@ namespace Elnerex.MindManager.Interop
 {
     public enum MmRibbonTab { mmRibbonTabExport }
 
-    public enum MmDirectory { mmDirectoryMindManager }
-
     public enum MmFileDialogType { mmFileDialogSave }
 
     public delegate void ClickEventHandler();
@@ -63,16 +61,6 @@ namespace Elnerex.MindManager.Interop
         {
             ActiveDocument = new Document(xmlFile);
             return ActiveDocument;
-        }
-
-        /// <summary>
-        /// As the add-in reads mmDirectoryMindManager: the folder of the saved active document
-        /// with a trailing separator, or empty for an unsaved one.
-        /// </summary>
-        public string get_Path(MmDirectory directory)
-        {
-            Document document = ActiveDocument;
-            return document == null || document.Path.Length == 0 ? "" : document.Path + System.IO.Path.DirectorySeparatorChar;
         }
 
         /// <summary>
@@ -192,7 +180,7 @@ namespace Elnerex.MindManager.Interop
 
         public Ribbon()
         {
-            ribbonTab export = new ribbonTab(MmRibbonTab.mmRibbonTabExport);
+            RibbonTab export = new RibbonTab(MmRibbonTab.mmRibbonTabExport);
             export.Groups.Items.Add(new RibbonGroup(Application.GeneralExportGroupUri));
             _tabs.Items.Add(export);
         }
@@ -202,19 +190,19 @@ namespace Elnerex.MindManager.Interop
         public Controls ApplicationMenu { get { return _applicationMenu; } }
     }
 
-    public class RibbonTabs : MmCollection<ribbonTab>
+    public class RibbonTabs : MmCollection<RibbonTab>
     {
-        public ribbonTab FindRibbonTab(MmRibbonTab tab)
+        public RibbonTab FindRibbonTab(MmRibbonTab tab)
         {
             return Items.FirstOrDefault(t => t.Tab == tab);
         }
     }
 
-    public class ribbonTab
+    public class RibbonTab
     {
         private readonly RibbonGroups _groups = new RibbonGroups();
 
-        internal ribbonTab(MmRibbonTab tab)
+        internal RibbonTab(MmRibbonTab tab)
         {
             Tab = tab;
         }

@@ -5,7 +5,6 @@ namespace Elnerex.MmPlayerExport
 {
     class Mailer
     {
-        static string gAttachmentPath = string.Empty;
         internal static bool CreateOutlookEmail(string attachmentPath)
         {
             //If the Outlook COM object is not found then go to Mapi. The mail is created on a separate thread.
@@ -16,10 +15,6 @@ namespace Elnerex.MmPlayerExport
 
             Thread mailerThread = null;
 
-            // Holds the path of the most recent call. The worker thread reads it only once it
-            // runs.
-            gAttachmentPath = attachmentPath;
-           
             // Outlook is used only when its ProgID is registered; otherwise MAPI is used.
             if (outlookType != null)
             {
@@ -33,25 +28,28 @@ namespace Elnerex.MmPlayerExport
             mailerThread.Priority = ThreadPriority.Normal;
             // Must be set before Start, and the mail code runs in a single-threaded apartment.
             mailerThread.SetApartmentState(ApartmentState.STA);
-            mailerThread.Start();
+            // The message body is looked up in the host's language, as on this thread.
+            mailerThread.CurrentUICulture = Thread.CurrentThread.CurrentUICulture;
+            // Each thread gets the path of its own call.
+            mailerThread.Start(attachmentPath);
             
             // Always true. Failures on the worker thread are never reported back to the caller.
             return true;
         }
 
-        private static void StartOutlookMail()
+        private static void StartOutlookMail(object attachmentPath)
         {
-            Elnerex.MmOutlookMailer.Mailer.CreateOutlookMail(gAttachmentPath,MmPlayerExport.MessagBody);
+            Elnerex.MmOutlookMailer.Mailer.CreateOutlookMail((string)attachmentPath,MmPlayerExport.MessagBody);
         }
 
-        private static void StartMail()
+        private static void StartMail(object attachmentPath)
         {
             MAPI Mapi = new MAPI();
 
-            Mapi.AddAttachment(gAttachmentPath);
+            Mapi.AddAttachment((string)attachmentPath);
 
             // The subject is the attachment's file name, e.g. "Plan.pdf".
-            Mapi.SendMailPopup(System.IO.Path.GetFileName(gAttachmentPath), MmPlayerExport.MessagBody);
+            Mapi.SendMailPopup(System.IO.Path.GetFileName((string)attachmentPath), MmPlayerExport.MessagBody);
         }
 
         public Mailer()

@@ -48,7 +48,7 @@ namespace Elnerex.MmPlayerExport
             //
             _exportCommand = new PlayerExportCommand(this);
 
-            ribbonTab exportRibbonTab = Application.Ribbon.Tabs.FindRibbonTab(MmRibbonTab.mmRibbonTabExport);
+            RibbonTab exportRibbonTab = Application.Ribbon.Tabs.FindRibbonTab(MmRibbonTab.mmRibbonTabExport);
 
             RibbonGroup exportRibbonGroup = exportRibbonTab.Groups.FindRibbonGroupByUri(__ribbonGroupUri);
 

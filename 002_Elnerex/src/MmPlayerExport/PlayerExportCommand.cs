@@ -115,7 +115,7 @@ namespace Elnerex.MmPlayerExport
             try
             {
                 // The exporter only ever receives the rewritten XML, never document.Xml itself.
-                string source = ResolveDocumentXmlforRelativeLinks(document.Xml);
+                string source = ResolveDocumentXmlforRelativeLinks(document.Xml, document.Path);
                 Cursor.Current = Cursors.WaitCursor;
                 string message = String.Empty;
                 // The folder holding this assembly. MindManagerPlayer.swf must sit in its sys
@@ -145,21 +145,18 @@ namespace Elnerex.MmPlayerExport
                 if (openOnComplete)
                 {
                     // Opens the file with the shell's default application for its extension. If
-                    // none is registered, a Win32Exception follows.
+                    // none is registered, a Win32Exception follows and explorer opens it.
                     Process.Start(filename);
                 }
                 isSucceeded = true;
             }
-            catch (Win32Exception we)
+            catch (Win32Exception)
             {
                 // ok, we can still open the file by delegating to the default application
                 // invoked by the OS.  In this case, we he default app should be a viewer and not the exporter.
                 // this is enabled because we have already verified that the export completed successfully.
                 Process.Start("explorer.exe", filename);
-                // The caller still sees failure, and the exception propagates, even though
-                // explorer was asked to open the written file.
-                isSucceeded = false;
-                throw we;
+                isSucceeded = true;
             }
             catch (Exception ex)
             {
@@ -173,7 +170,7 @@ namespace Elnerex.MmPlayerExport
             }
         }
 
-        private string ResolveDocumentXmlforRelativeLinks(string pDocumentXml)
+        private string ResolveDocumentXmlforRelativeLinks(string pDocumentXml, string pDocumentPath)
         {
             XmlDocument xdoc = null;
             try
@@ -213,12 +210,12 @@ namespace Elnerex.MmPlayerExport
                     if (!fbc)
                     {
                         //if this document is saved, then the string will have a value, else empty.
-                        string docpath = _application.get_Path(MmDirectory.mmDirectoryMindManager);
-                        // Plain concatenation with no separator inserted, e.g. docpath "D:\Data\"
-                        // and Url "notes.txt" give "D:\Data\notes.txt". With an empty docpath the
-                        // Url is unchanged but still marked absolute.
+                        string docpath = pDocumentPath;
+                        // The document's folder and the Url are joined with a separator, e.g. docpath
+                        // "D:\Data" and Url "notes.txt" give "D:\Data\notes.txt". With an empty
+                        // docpath the Url is unchanged but still marked absolute.
                         node.Attributes["Absolute"].Value = "true";
-                        node.Attributes["Url"].Value = docpath + node.Attributes["Url"].Value;
+                        node.Attributes["Url"].Value = Path.Combine(docpath, node.Attributes["Url"].Value);
                     }
                 }
             }
@@ -331,36 +328,43 @@ namespace Elnerex.MmPlayerExport
             // default filter.
             path = Path.ChangeExtension(path, _fileExtensionPdf);
             dlg.InitialFileName = path;
-            int result = dlg.Show();
-            
-            // Zero means the dialog was cancelled and nothing is exported.
-            if (result != 0)
+            try
             {
+                int result = dlg.Show();
 
-                // The extension of the chosen file decides the format inside Execute.
-                Execute(_application.ActiveDocument, dlg.Item, out issucceeded, true);
+                // Zero means the dialog was cancelled and nothing is exported.
+                if (result != 0)
+                {
 
+                    // The extension of the chosen file decides the format inside Execute.
+                    Execute(_application.ActiveDocument, dlg.Item, out issucceeded, true);
+
+                }
             }
-
-            ComUtilities.Release(dlg);
-            dlg = null;
+            finally
+            {
+                ComUtilities.Release(dlg);
+                dlg = null;
+            }
         }
 
         private void OnSendClick()
         {
-            SendFormatSelectionDialog sd = new SendFormatSelectionDialog(_application);
-            if (sd.ShowDialog() == DialogResult.OK)
+            using (SendFormatSelectionDialog sd = new SendFormatSelectionDialog(_application))
             {
-                // GetFileName drops any directory part. The name plus the selected format, e.g.
-                // "Plan" and "pdf", gives "Plan.pdf" in the temp location.
-                String fileName = DocumentGenerator.GetTempFilePathfromFileName(Path.GetFileName(_application.ActiveDocument.Name) + "." + sd.SelectedFormat);
-                bool isSucceeded = false;
-                // The file is not opened here because it is only attached. If Execute throws, no
-                // mail is created.
-                Execute(_application.ActiveDocument, fileName, out isSucceeded,false);
-                // Returns before the mail window appears, since the mail is built on another
-                // thread.
-                Elnerex.MmPlayerExport.Mailer.CreateOutlookEmail(fileName);
+                if (sd.ShowDialog() == DialogResult.OK)
+                {
+                    // GetFileName drops any directory part. The name plus the selected format, e.g.
+                    // "Plan" and "pdf", gives "Plan.pdf" in the temp location.
+                    String fileName = DocumentGenerator.GetTempFilePathfromFileName(Path.GetFileName(_application.ActiveDocument.Name) + "." + sd.SelectedFormat);
+                    bool isSucceeded = false;
+                    // The file is not opened here because it is only attached. If Execute throws, no
+                    // mail is created.
+                    Execute(_application.ActiveDocument, fileName, out isSucceeded,false);
+                    // Returns before the mail window appears, since the mail is built on another
+                    // thread.
+                    Elnerex.MmPlayerExport.Mailer.CreateOutlookEmail(fileName);
+                }
             }
         }
 
