@@ -304,10 +304,9 @@ namespace Elnerex.Denali.X5Support
             try
             {
                 using (MemoryStream binaryImageStream = new MemoryStream(imageBytes))
+                // create an Image from the original image format
+                using (Image image = Image.FromStream(binaryImageStream))
                 {
-                    // create an Image from the original image format
-                    Image image = Image.FromStream(binaryImageStream);
-
                     // retrieve the encoder matching the PNG type
                     ImageCodecInfo imageCodec = GetEncoderInfo("image/png");
                     if (imageCodec != null)

@@ -297,14 +297,17 @@ namespace Elnerex.Denali.X5Support
         {
             if (_denaliDocumentStream == null)
             {
-                GetDenaliDocument(out _denaliDocumentStream);
-                // An empty transform result is rejected before it is cached, and the field is
-                // still set. A later call will therefore not transform again, and it will not
-                // raise this error again.
-                if (_denaliDocumentStream.Length <= 0)
-                {
-                    throw new InvalidDataException(EmptyXmlMessage);
-                }
+                // The field is set only once the transformation has completed, so a failed one
+                // leaves nothing cached.
+                MemoryStream denaliDocumentStream;
+                GetDenaliDocument(out denaliDocumentStream);
+                _denaliDocumentStream = denaliDocumentStream;
+            }
+
+            // An empty transform result is cached, and rejected on every call.
+            if (_denaliDocumentStream.Length <= 0)
+            {
+                throw new InvalidDataException(EmptyXmlMessage);
             }
 
             // The document is rewound on every call because each reader created over it starts
@@ -359,7 +362,8 @@ namespace Elnerex.Denali.X5Support
             // The Denali output is written as a fragment, and the readers in WriteTo and
             // GetBase64MapId read it back the same way.
             settings.ConformanceLevel = ConformanceLevel.Fragment;
-            settings.Encoding = Encoding.UTF8;
+            // No byte order mark, so an empty transformation result leaves the stream empty.
+            settings.Encoding = new UTF8Encoding(false);
             using (XmlWriter writer = XmlWriter.Create(denaliDocumentStream, settings))
             {
                 DenaliApplication.GetDenaliXmlFromMindManagerXml(document, writer);

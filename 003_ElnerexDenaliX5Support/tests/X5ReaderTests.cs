@@ -150,6 +150,11 @@ namespace Elnerex.Denali.X5Support.Tests
             {
                 Assert.Throws<InvalidDataException>(() => reader.GetMapId());
             }
+
+            using (X5XmlReader reader = new X5XmlReader(new MemoryStream(Encoding.UTF8.GetBytes("<Map><Topic/></Map>"))))
+            {
+                Assert.Throws<InvalidDataException>(() => Output(reader.WriteTo));
+            }
         }
 
         [Test]
