@@ -146,7 +146,7 @@ namespace Elnerex.MmPlayerExport.Tests
             Environment.SetEnvironmentVariable("PATH", _folder + ":" + path);
             try
             {
-                string file = Path.Combine(_folder, "Out.pdf");
+                string file = Path.Combine(_folder, "Out Plan.pdf");
                 Assert.IsTrue(_app.ExportFilters[1].ExportDocument(_app.ActiveDocument, file));
                 for (int i = 0; i < 50 && !File.Exists(explorer + ".opened"); i++)
                     System.Threading.Thread.Sleep(100);

@@ -155,7 +155,8 @@ namespace Elnerex.MmPlayerExport
                 // ok, we can still open the file by delegating to the default application
                 // invoked by the OS.  In this case, we he default app should be a viewer and not the exporter.
                 // this is enabled because we have already verified that the export completed successfully.
-                Process.Start("explorer.exe", filename);
+                // The name is quoted, so a path with spaces reaches explorer as one argument.
+                Process.Start("explorer.exe", "\"" + filename + "\"");
                 isSucceeded = true;
             }
             catch (Exception ex)
