@@ -398,21 +398,20 @@ namespace Elnerex.Denali.X5Support
             get
             {
                 bool isDescandant = false;
-                // Index 0 is the direct parent and index 3 is the great-great-grandparent. The
-                // names are checked against those slots exactly as written below.
+                // Index 0 is the direct parent and index 3 is the great-great-grandparent.
                 X5XmlElement[] ancestors = PeekElements(4);
                 if (ancestors != null)
                 {
-                    X5XmlElement imageDataParent = ancestors[3];
-                    X5XmlElement imageParent = ancestors[2];
-                    X5XmlElement oneImageParent = ancestors[1];
-                    X5XmlElement topicParent = ancestors[0];
+                    X5XmlElement topicParent = ancestors[3];
+                    X5XmlElement oneImageParent = ancestors[2];
+                    X5XmlElement imageParent = ancestors[1];
+                    X5XmlElement imageDataParent = ancestors[0];
 
                     // With fewer than four open ancestors, the null slots make this false.
-                    isDescandant = IsMatchElement(imageDataParent, ApplicationNamespaceUri, TopicLocalName) &&
-                        IsMatchElement(imageParent, ApplicationNamespaceUri, OneImageLocalName) &&
-                        IsMatchElement(oneImageParent, ApplicationNamespaceUri, ImageLocalName) &&
-                        IsMatchElement(topicParent, ApplicationNamespaceUri, ImageDataLocalName);
+                    isDescandant = IsMatchElement(topicParent, ApplicationNamespaceUri, TopicLocalName) &&
+                        IsMatchElement(oneImageParent, ApplicationNamespaceUri, OneImageLocalName) &&
+                        IsMatchElement(imageParent, ApplicationNamespaceUri, ImageLocalName) &&
+                        IsMatchElement(imageDataParent, ApplicationNamespaceUri, ImageDataLocalName);
                 }
                 return isDescandant;
             }
@@ -431,13 +430,13 @@ namespace Elnerex.Denali.X5Support
                 X5XmlElement[] ancestors = PeekElements(3);
                 if (ancestors != null)
                 {
-                    X5XmlElement topicParent = ancestors[2];
-                    X5XmlElement imageParent = ancestors[1];
-                    X5XmlElement imageDataParent = ancestors[0];
+                    X5XmlElement mapParent = ancestors[2];
+                    X5XmlElement styleGroupParent = ancestors[1];
+                    X5XmlElement backgroundImageDataParent = ancestors[0];
 
-                    isDescandant = IsMatchElement(topicParent, ApplicationNamespaceUri, MapLocalName) &&
-                        IsMatchElement(imageParent, ApplicationNamespaceUri, StyleGroupLocalName) &&
-                        IsMatchElement(imageDataParent, ApplicationNamespaceUri, BackgroundImageDataLocalName);
+                    isDescandant = IsMatchElement(mapParent, ApplicationNamespaceUri, MapLocalName) &&
+                        IsMatchElement(styleGroupParent, ApplicationNamespaceUri, StyleGroupLocalName) &&
+                        IsMatchElement(backgroundImageDataParent, ApplicationNamespaceUri, BackgroundImageDataLocalName);
                 }
                 return isDescandant;
             }
