@@ -63,15 +63,14 @@ namespace Elnerex.AddInFramework
                 //Get the ProgIdAttribute for the class 
                 //This uses the reflection API as attributes are referenced by the assembly using the System.ComponentModel.TypeDescriptor.GetAttributes() method.
 
-                string temp = progId.Value;
-                string result = temp;
+                string result = progId.Value;
                 // Drops the last dotted segment, so "Elnerex.MmPlayerExport.1" becomes
                 // "Elnerex.MmPlayerExport". With no dot, or a dot only at index 0, the full value
                 // is returned.
-                int lastdot = temp.LastIndexOf('.');
+                int lastdot = result.LastIndexOf('.');
                 if (lastdot > 0)
                 {
-                    result = temp.Substring(0, lastdot);
+                    result = result.Substring(0, lastdot);
                 }
 
                 return result;

@@ -117,7 +117,6 @@ namespace Elnerex.MmPlayerExport
                 // The exporter only ever receives the rewritten XML, never document.Xml itself.
                 string source = ResolveDocumentXmlforRelativeLinks(document.Xml, document.Path);
                 Cursor.Current = Cursors.WaitCursor;
-                string message = String.Empty;
                 // The folder holding this assembly. MindManagerPlayer.swf must sit in its sys
                 // subfolder, because both the PDF and SWF branches pass it to the generator.
                 string player = Directory.GetParent(System.Reflection.Assembly.GetExecutingAssembly().Location).FullName;
@@ -127,10 +126,7 @@ namespace Elnerex.MmPlayerExport
                 switch (filename.Substring(filename.Length + 1 - 4, 3))
                 {
                     case "swf":
-                        if (message != String.Empty)
-                            DocumentGenerator.CreateSWFfromMapXml(source, filename, player + "\\sys\\MindManagerPlayer.swf");
-                        else
-                            DocumentGenerator.CreateSWFfromMapXml(source, filename, player + "\\sys\\MindManagerPlayer.swf");
+                        DocumentGenerator.CreateSWFfromMapXml(source, filename, player + "\\sys\\MindManagerPlayer.swf");
                         break;
                     case "pdf":
                         DocumentGenerator.CreatePDFfromMapXML(source, filename, player + "\\sys\\MindManagerPlayer.swf");
@@ -195,7 +191,7 @@ namespace Elnerex.MmPlayerExport
                 {
                     //This extra condition is added so that we don't make a URL
                     //absolute if the URL has an attached URI like file:///, http://, etc.
-                    bool fbc = false;
+                    bool hasAcceptedUri = false;
 
                     foreach (String uri in _acceptedUri)
                     {
@@ -203,20 +199,19 @@ namespace Elnerex.MmPlayerExport
                         // anywhere in the Url counts, so "notes.txt#top" also stays relative.
                         if (node.Attributes["Url"].Value.IndexOf(uri) >= 0)
                         {
-                            fbc = true;
+                            hasAcceptedUri = true;
                             break;
                         }
                     }
 
-                    if (!fbc)
+                    if (!hasAcceptedUri)
                     {
                         //if this document is saved, then the string will have a value, else empty.
-                        string docpath = pDocumentPath;
-                        // The document's folder and the Url are joined with a separator, e.g. docpath
+                        // The document's folder and the Url are joined with a separator, e.g. folder
                         // "D:\Data" and Url "notes.txt" give "D:\Data\notes.txt". With an empty
-                        // docpath the Url is unchanged but still marked absolute.
+                        // folder the Url is unchanged but still marked absolute.
                         node.Attributes["Absolute"].Value = "true";
-                        node.Attributes["Url"].Value = Path.Combine(docpath, node.Attributes["Url"].Value);
+                        node.Attributes["Url"].Value = Path.Combine(pDocumentPath, node.Attributes["Url"].Value);
                     }
                 }
             }
