@@ -18,10 +18,10 @@ namespace Elnerex.MmPlayerExport
         private System.Windows.Forms.Button button_cancel;
         private System.Windows.Forms.Button button_ok;
 
-        private System.Windows.Forms.Panel panel1;
+        private System.Windows.Forms.Panel panelFormats;
 
-        private System.Windows.Forms.Label label1;
-        private System.Windows.Forms.Label label2;
+        private System.Windows.Forms.Label labelChooseFormat;
+        private System.Windows.Forms.Label labelSeparator;
 
         /// <summary>
         /// Null until OK is clicked. Cancel leaves it null, so callers must check DialogResult
@@ -58,7 +58,7 @@ namespace Elnerex.MmPlayerExport
 
         private void button_ok_Click(object sender, System.EventArgs e)
         {
-            // PDF is checked by default and both buttons share panel1, so OK yields "pdf" unless
+            // PDF is checked by default and both buttons share panelFormats, so OK yields "pdf" unless
             // SWF was chosen.
             if (radioButtonPDF.Checked == true)
             {
@@ -89,10 +89,10 @@ namespace Elnerex.MmPlayerExport
                this.radioButtonPDF = new System.Windows.Forms.RadioButton();
                this.button_cancel = new System.Windows.Forms.Button();
                this.button_ok = new System.Windows.Forms.Button();
-               this.panel1 = new System.Windows.Forms.Panel();
-               this.label1 = new System.Windows.Forms.Label();
-               this.label2 = new System.Windows.Forms.Label();
-               this.panel1.SuspendLayout();
+               this.panelFormats = new System.Windows.Forms.Panel();
+               this.labelChooseFormat = new System.Windows.Forms.Label();
+               this.labelSeparator = new System.Windows.Forms.Label();
+               this.panelFormats.SuspendLayout();
                this.SuspendLayout();
                // 
                // radioButtonSWF
@@ -142,33 +142,33 @@ namespace Elnerex.MmPlayerExport
                this.button_ok.UseVisualStyleBackColor = true;
                this.button_ok.Click += new System.EventHandler(this.button_ok_Click);
                // 
-               // panel1
+               // panelFormats
                // 
-               this.panel1.Controls.Add(this.radioButtonSWF);
-               this.panel1.Controls.Add(this.radioButtonPDF);
-               this.panel1.Location = new System.Drawing.Point(20, 27);
-               this.panel1.Name = "panel1";
-               this.panel1.Size = new System.Drawing.Size(294, 54);
-               this.panel1.TabIndex = 3;
+               this.panelFormats.Controls.Add(this.radioButtonSWF);
+               this.panelFormats.Controls.Add(this.radioButtonPDF);
+               this.panelFormats.Location = new System.Drawing.Point(20, 27);
+               this.panelFormats.Name = "panelFormats";
+               this.panelFormats.Size = new System.Drawing.Size(294, 54);
+               this.panelFormats.TabIndex = 3;
                // 
-               // label1
+               // labelChooseFormat
                // 
-               this.label1.AutoSize = true;
-               this.label1.FlatStyle = System.Windows.Forms.FlatStyle.System;
-               this.label1.Location = new System.Drawing.Point(8, 11);
-               this.label1.Name = "label1";
-               this.label1.Size = new System.Drawing.Size(237, 13);
-               this.label1.TabIndex = 4;
-               this.label1.Text = "Choose a Elnerex Player format for this operation:";
+               this.labelChooseFormat.AutoSize = true;
+               this.labelChooseFormat.FlatStyle = System.Windows.Forms.FlatStyle.System;
+               this.labelChooseFormat.Location = new System.Drawing.Point(8, 11);
+               this.labelChooseFormat.Name = "labelChooseFormat";
+               this.labelChooseFormat.Size = new System.Drawing.Size(237, 13);
+               this.labelChooseFormat.TabIndex = 4;
+               this.labelChooseFormat.Text = "Choose a Elnerex Player format for this operation:";
                // 
-               // label2
+               // labelSeparator
                // 
-               this.label2.BorderStyle = System.Windows.Forms.BorderStyle.Fixed3D;
-               this.label2.Location = new System.Drawing.Point(12, 80);
-               this.label2.Margin = new System.Windows.Forms.Padding(0);
-               this.label2.Name = "label2";
-               this.label2.Size = new System.Drawing.Size(335, 1);
-               this.label2.TabIndex = 5;
+               this.labelSeparator.BorderStyle = System.Windows.Forms.BorderStyle.Fixed3D;
+               this.labelSeparator.Location = new System.Drawing.Point(12, 80);
+               this.labelSeparator.Margin = new System.Windows.Forms.Padding(0);
+               this.labelSeparator.Name = "labelSeparator";
+               this.labelSeparator.Size = new System.Drawing.Size(335, 1);
+               this.labelSeparator.TabIndex = 5;
                // 
                // SendFormatSelectionDialog
                // 
@@ -177,11 +177,11 @@ namespace Elnerex.MmPlayerExport
                this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
                this.CancelButton = this.button_cancel;
                this.ClientSize = new System.Drawing.Size(354, 127);
-               this.Controls.Add(this.label2);
-               this.Controls.Add(this.label1);
+               this.Controls.Add(this.labelSeparator);
+               this.Controls.Add(this.labelChooseFormat);
                this.Controls.Add(this.button_ok);
                this.Controls.Add(this.button_cancel);
-               this.Controls.Add(this.panel1);
+               this.Controls.Add(this.panelFormats);
                this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
                this.MaximizeBox = false;
                this.MinimizeBox = false;
@@ -190,8 +190,8 @@ namespace Elnerex.MmPlayerExport
                this.SizeGripStyle = System.Windows.Forms.SizeGripStyle.Hide;
                this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
                this.Text = "Elnerex Player Format";
-               this.panel1.ResumeLayout(false);
-               this.panel1.PerformLayout();
+               this.panelFormats.ResumeLayout(false);
+               this.panelFormats.PerformLayout();
                this.ResumeLayout(false);
                this.PerformLayout();
            }
