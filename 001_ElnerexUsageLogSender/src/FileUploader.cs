@@ -47,7 +47,7 @@ namespace Elnerex.UsageLog.Sender
                 FileInfo fileInfo    = new FileInfo(fileName);
                 
                 //Step 2: upload the file
-                webClient.UploadFile(_URIAddress + fileInfo.Name.ToString(), "PUT",fileInfo.FullName.ToString());
+                webClient.UploadFile(_URIAddress + fileInfo.Name, "PUT",fileInfo.FullName);
                 
                 return true;
             }

@@ -15,12 +15,8 @@ namespace Elnerex.UsageLog.Sender
         [DllImport("LoggerSecurity.dll", EntryPoint = "?GetClientChallengeMessage@CmjHandShake@@SAXPAE0@Z", ExactSpelling = true, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
         public extern static void GetClientChallengeMessage([MarshalAs(UnmanagedType.LPStr)] StringBuilder orignalMessage, byte[] encryptedMessage);
 
-        /// <summary>
-        /// The SizeConst values 39 and 88 must stay equal to MESSAGE_SIZE and ENCMESSAGE_SIZE in
-        /// Sender.
-        /// </summary>
         [DllImport("LoggerSecurity.dll", EntryPoint = "?ClientProcessServerResponse@CmjHandShake@@SA_NPAE000@Z", ExactSpelling = true, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
-        public extern static Boolean ClientProcessServerResponse([MarshalAs(UnmanagedType.LPStr)] StringBuilder orignalMessage, [MarshalAs(UnmanagedType.LPArray,SizeConst=39)] byte[] serverResponseMessage, [MarshalAs(UnmanagedType.LPArray,SizeConst=88)] byte[] serverChallengeMessage, [MarshalAs(UnmanagedType.LPArray, SizeConst = 39)] byte[] clientResponseMessage);
+        public extern static Boolean ClientProcessServerResponse([MarshalAs(UnmanagedType.LPStr)] StringBuilder orignalMessage, [MarshalAs(UnmanagedType.LPArray,SizeConst=Sender.MESSAGE_SIZE)] byte[] serverResponseMessage, [MarshalAs(UnmanagedType.LPArray,SizeConst=Sender.ENCMESSAGE_SIZE)] byte[] serverChallengeMessage, [MarshalAs(UnmanagedType.LPArray, SizeConst = Sender.MESSAGE_SIZE)] byte[] clientResponseMessage);
 
         /// <summary>
         /// These functions return a pointer to an ANSI string that the native library owns, so it

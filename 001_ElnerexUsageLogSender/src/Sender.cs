@@ -20,13 +20,12 @@ namespace Elnerex.UsageLog.Sender
 
         //The size of encrypted/plain message used for handshaking with the server, it is based on the encrytion algorithm used
         //for the Logger Security dll
-        private  const int MESSAGE_SIZE     = 39;
+        internal const int MESSAGE_SIZE     = 39;
         /// <summary>
         /// The native handshake fills this many bytes for the encrypted client challenge and
-        /// expects this many for the server challenge; it must match the SizeConst of 88 on
-        /// ClientProcessServerResponse.
+        /// expects this many for the server challenge, as ClientProcessServerResponse marshals.
         /// </summary>
-        private  const int ENCMESSAGE_SIZE  = 88;
+        internal const int ENCMESSAGE_SIZE  = 88;
 
         #endregion
 
@@ -247,10 +246,8 @@ namespace Elnerex.UsageLog.Sender
             LoggerSecurityWrapper.GetClientChallengeMessage(_orignalMessage,_clientChallenge);
 
             //Step 2: Prepare the handshake request
-            StringBuilder stepName  = new StringBuilder(100);
-            StringBuilder stepValue = new StringBuilder(100);
-            stepName  = LoggerSecurityWrapper.GetClientInitiateStepName();
-            stepValue = LoggerSecurityWrapper.GetClientInitiateStepValue();
+            StringBuilder stepName  = LoggerSecurityWrapper.GetClientInitiateStepName();
+            StringBuilder stepValue = LoggerSecurityWrapper.GetClientInitiateStepValue();
 
             //Add custom header, to differenciate this request from HTML requests
             _request.Headers.Add(stepName.ToString(),stepValue.ToString());
@@ -294,17 +291,15 @@ namespace Elnerex.UsageLog.Sender
               {
                   xmlResponse.Load(responseStream);
               }
-              StringBuilder serverResponseName = new StringBuilder(100);
 
-              serverResponseName               = LoggerSecurityWrapper.GetServerResponseNodeName();
+              StringBuilder serverResponseName = LoggerSecurityWrapper.GetServerResponseNodeName();
               XmlNode serverResponse           = xmlResponse.DocumentElement.SelectSingleNode(serverResponseName.ToString());
             
               // The server's plain response is expected to be MESSAGE_SIZE bytes and its challenge
               // ENCMESSAGE_SIZE bytes, which are the buffer sizes the native call marshals.
               _serverResponse                  = GetByteArrayFromXMLNode(serverResponse, MESSAGE_SIZE);
 
-              StringBuilder serverMessageName  = new StringBuilder(100);
-              serverMessageName                = LoggerSecurityWrapper.GetServerMessageNodeName();
+              StringBuilder serverMessageName  = LoggerSecurityWrapper.GetServerMessageNodeName();
 
               XmlNode serverMessage            = xmlResponse.DocumentElement.SelectSingleNode(serverMessageName.ToString());
               
@@ -494,18 +489,15 @@ namespace Elnerex.UsageLog.Sender
 
         internal void AddUploadHTTPheaders( )
         {
-            StringBuilder stepName  = new StringBuilder(100);
-            StringBuilder stepValue = new StringBuilder(100);
-            stepName  = LoggerSecurityWrapper.GetClientUploadStepName();
-            stepValue = LoggerSecurityWrapper.GetClientUploadStepValue();
+            StringBuilder stepName  = LoggerSecurityWrapper.GetClientUploadStepName();
+            StringBuilder stepValue = LoggerSecurityWrapper.GetClientUploadStepValue();
             
             //Add custom header, to differenciate this request from HTML requests
             _request.Headers.Add(stepName.ToString(),stepValue.ToString());
             
             //Add custom header, to pass the name of the client log file
             //this will help the server to name it and store it appropriately 
-            StringBuilder fileNameHdr = new StringBuilder(100);
-            fileNameHdr = LoggerSecurityWrapper.GetFileNameHdr();
+            StringBuilder fileNameHdr = LoggerSecurityWrapper.GetFileNameHdr();
 
             //Get file name
             string upLoadFileName = ZipEntry.CleanName(Path.GetFileNameWithoutExtension(_fileInfo.FullName) + ".zip");
